@@ -1,0 +1,30 @@
+using System.Net.NetworkInformation;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using CrashReporter;
+
+namespace SolmeRex
+{
+    public class DipServer      // DipServer used for favorites.
+    {
+        [JsonProperty("address")]
+        public string address;
+
+        [JsonProperty("distance")]
+        public float distance;
+
+        [JsonProperty("latitude")]
+        public float latitude;
+
+        [JsonProperty("longitude")]
+        public float longitude;
+
+        public DipServer(string _address, float _distance, float _latitude, float _longitude)
+        {
+            address = _address;
+            distance = _distance;
+            latitude = _latitude;
+            longitude = _longitude;
+        }
+    }
+}

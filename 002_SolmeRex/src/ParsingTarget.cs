@@ -1,0 +1,10 @@
+using CommandLineParser.Arguments;
+
+namespace SolmeRex
+{
+    class ParsingTarget
+    {
+        [SwitchArgument('s', "silent", false)]
+        public bool SilentStart;
+    }
+}
