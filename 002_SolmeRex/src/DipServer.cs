@@ -19,7 +19,7 @@ namespace SolmeRex
         [JsonProperty("longitude")]
         public float longitude;
 
-        public DipServer(string _address, float _distance, float _latitude, float _longitude)
+        public DipServer(string _address, float _distance, float _latitude = 0, float _longitude = 0)
         {
             address = _address;
             distance = _distance;

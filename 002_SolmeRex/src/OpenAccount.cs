@@ -36,7 +36,7 @@ namespace SolmeRex
             get
             {
                 var protocols = new List<VPNProtocol> {VPNProtocol.OpenVPN_TCP, VPNProtocol.OpenVPN_UDP};
-                protocols.Add(string.IsNullOrEmpty(ProxyIp) ? VPNProtocol.Null : VPNProtocol.OpenVPN_Proxy);
+                protocols.Add(string.IsNullOrEmpty(ProxyIp) ? VPNProtocol.None : VPNProtocol.OpenVPN_Proxy);
 
                 return protocols;
             }
@@ -50,7 +50,7 @@ namespace SolmeRex
                 {
                     var pref = _settings.preferredProtocols[PackageID];
                     if ((pref != VPNProtocol.OpenVPN_TCP && pref != VPNProtocol.OpenVPN_UDP && PackageTypeID == 131) &&
-                        SupportedProtocols.Contains(pref) && pref != VPNProtocol.Null)
+                        SupportedProtocols.Contains(pref) && pref != VPNProtocol.None)
                     {
                         return pref;
                     }

@@ -5,8 +5,8 @@ using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using CrashReporter;
+using Common;
 using CommandLine;
-using DotRas;
 using Microsoft.Win32;
 using System.Management;
 

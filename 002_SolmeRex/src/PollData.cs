@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using CrashReporter;
 using CommandLine;
-using DotRas;
 using Microsoft.Win32;
 using System.Management;
 using Microsoft.Win32.TaskScheduler;

@@ -22,6 +22,8 @@ namespace Common
             return CLIENT_VERSION;
         }
 
+        public static bool IsWindowsXP => Environment.OSVersion.Version.Major == 5;
+
         public static string WindowsVersion()
         {
             return WINDOWS_NICE_NAME ?? (WINDOWS_NICE_NAME = GetOSVersion());

@@ -5,7 +5,7 @@ namespace SolmeRex.Actions {
 	/// Subclasses also list IAction, so interface calls reach their own Process. A call through an
 	/// Action reference runs this empty one.
 	/// </summary>
-	public class Action: IAction {
+	public partial class Action: IAction {
 		public object Error { get; set; }
 
 		public virtual void Process() { }

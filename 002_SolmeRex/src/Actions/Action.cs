@@ -3,10 +3,8 @@ using System.ComponentModel;
 
 namespace SolmeRex.Actions
 {
-    public class Action
+    public partial class Action
     {        
-        public object Error { get; set; }   
-        
         /// <summary>
         /// A handler whose Target implements ISynchronizeInvoke is posted asynchronously to that
         /// target's thread. Any other handler runs synchronously on the caller's thread.

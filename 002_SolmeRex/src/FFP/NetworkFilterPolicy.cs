@@ -1,0 +1,14 @@
+namespace SolmeRex.FFP
+{
+    public enum NetworkFilterPolicy
+    {
+        Allow,
+        Deny
+    }
+
+    public enum IPVersion
+    {
+        IPv4,
+        IPv6
+    }
+}
