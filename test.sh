@@ -1,6 +1,9 @@
 #!/usr/bin/env bash
-# Installs what is missing, builds, and runs all the tests under Xvfb, with a HOME of their own.
+# Installs what is missing, builds, and runs all the tests under Xvfb, with a HOME of their own and
+# a fresh account service stand-in.
 source "$(dirname "$0")/build.sh"
 export NUGET_PACKAGES=${NUGET_PACKAGES:-$HOME/.nuget/packages}
 export HOME=$(mktemp -d)
+account_service "${TEST_ACCOUNT_SERVICE_PORT:-5444}"
+trap '[ -n "$account_service_pid" ] && kill $account_service_pid' EXIT
 xvfb-run -a dotnet test "$root/SolmeRex.slnx" --no-build -nologo

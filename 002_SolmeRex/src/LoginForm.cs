@@ -175,12 +175,21 @@ namespace SolmeRex
 
         private void purchaseButton_Click(object sender, EventArgs e)
         {
-            Process.Start("https://portal.example/order/");
+            OpenPage("https://portal.example/order/");
         }
 
         private void forgotPW_Click(object sender, EventArgs e)
         {
-            Process.Start("https://portal.example/reset_password/");
+            OpenPage("https://portal.example/reset_password/");
+        }
+
+        // Mono's Process.Start hands no URL to the desktop's handler, which is xdg-open there.
+        private static void OpenPage(string url)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+                Process.Start("xdg-open", url);
+            else
+                Process.Start(url);
         }
 
         private void BillingEmailInput_TextChanged(object sender, EventArgs e)

@@ -11,7 +11,7 @@ namespace SolmeRex
         {
             get
             {
-                var protocols = new List<VPNProtocol> { VPNProtocol.PPTP, VPNProtocol.L2TP, VPNProtocol.SSTP, VPNProtocol.IPSec };
+                var protocols = new List<VPNProtocol> { VPNProtocol.L2TP, VPNProtocol.SSTP, VPNProtocol.IPSec, VPNProtocol.PPTP };
                 if (SupportsIkev2) protocols.Add(VPNProtocol.IKEv2);
 
                 return protocols;
