@@ -18,9 +18,10 @@ export LD_LIBRARY_PATH="$root/stubs/win32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PAT
 # The crash report file's path is written with backslashes.
 export MONO_IOMAP=all
 
-# Starts the account service stand-in on port $1 unless something answers there, makes Mono trust
-# its certificate, and, when there is no settings file yet, writes one that points at it.
-account_service() {
+# For this HOME: starts the account service stand-in on port $1 unless something answers there,
+# makes Mono trust its certificate, writes a settings file that points at it when there is none
+# yet, and makes the registry's Run key that every Windows has.
+setup_home() {
     local port=$1 dir="$root/stubs/AccountService" settings="$HOME/.config/.pelrerex/settings"
     mkdir -p "$dir/bin/cert"
     [ -f "$dir/bin/cert/localhost.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
@@ -35,4 +36,5 @@ account_service() {
         mkdir -p "$(dirname "$settings")"
         echo "{\"servers\":[{\"address\":\"localhost:$port\",\"distance\":1.0}]}" > "$settings"
     fi
+    mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
 }

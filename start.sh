@@ -2,5 +2,5 @@
 # Builds what is missing, starts the account service stand-in when it isn't running, and starts
 # SolmeRex.exe on $DISPLAY, passing on its arguments.
 source "$(dirname "$0")/build.sh"
-account_service "${ACCOUNT_SERVICE_PORT:-5443}"
+setup_home "${ACCOUNT_SERVICE_PORT:-5443}"
 exec mono "$root/002_SolmeRex/bin/Debug/net48/SolmeRex.exe" "$@"

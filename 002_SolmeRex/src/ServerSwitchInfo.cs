@@ -20,6 +20,24 @@ namespace SolmeRex
 
         public List<Network> NetworkList = new List<Network>();
 
+        /// <summary>
+        /// One Network per server of the cities, each with its one available server.
+        /// </summary>
+        public ServerSwitchInfo(IEnumerable<City> cities)
+        {
+            foreach (City city in cities)
+            {
+                foreach (var server in city.Servers.OpenServers.Select(x => new Server { prefix = x.Prefix })
+                    .Concat(city.Servers.PPTPServers.Select(x => new Server { prefix = x.Prefix, pptp = true })))
+                {
+                    server.available = true;
+                    Network network = new Network(server.prefix, city.name, city.country);
+                    network.AddServer(server);
+                    NetworkList.Add(network);
+                }
+            }
+        }
+
         public List<string> GetCountries()
         {
             List<string> countries = new List<string>();

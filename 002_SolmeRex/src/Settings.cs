@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 using SolmeRex.Supporting;
 
@@ -180,6 +181,9 @@ namespace SolmeRex
 
         public static Settings Instance
         {
+            // Program reads it on a thread of its own too, and a second reader could find the
+            // file deleted by the first one's SaveSettings.
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 if (instance == null)
