@@ -13,7 +13,9 @@ fi
 
 dotnet build "$root/SolmeRex.slnx" -nologo -v q -clp:ErrorsOnly
 mkdir -p "$root/stubs/win32/bin"
-gcc -shared -fPIC -O2 -o "$root/stubs/win32/bin/libuser32.dll.so" "$root/stubs/win32/win32.c"
+for library in user32 fwpuclnt Iphlpapi; do
+    gcc -shared -fPIC -O2 -o "$root/stubs/win32/bin/lib$library.dll.so" "$root/stubs/win32/win32.c"
+done
 export LD_LIBRARY_PATH="$root/stubs/win32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 # The crash report file's path is written with backslashes.
 export MONO_IOMAP=all
