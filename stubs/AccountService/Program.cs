@@ -1,7 +1,8 @@
 // Stand-in for the account service that the client reaches through DIPInterface
 // (https://{server}/api/{method}, form-encoded parameters, JSON answers), which can't be had here.
 // It serves the users and packages of data.json, keeps every change in memory while it runs, and
-// appends each crash report it is sent to crash_reports.txt.
+// appends each crash report it is sent, as it came, to crash_reports.txt (or the file that
+// CRASH_REPORTS names).
 // Usage: dotnet AccountService.dll PORT CERT.pem KEY.pem (run in this folder).
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -135,7 +136,7 @@ Api("poll", (form, context) =>
 app.MapPost("/crash_reporter/accept/{token}/", async context =>
 {
     var form = await context.Request.ReadFormAsync();
-    lock (data) File.AppendAllText("crash_reports.txt", form["data"] + "\n");
+    lock (data) File.AppendAllText(Environment.GetEnvironmentVariable("CRASH_REPORTS") ?? "crash_reports.txt", form["data"] + "\n");
 });
 
 app.Run();
