@@ -13,7 +13,7 @@ fi
 
 dotnet build "$root/SolmeRex.slnx" -nologo -v q -clp:ErrorsOnly
 mkdir -p "$root/stubs/win32/bin"
-for library in user32 fwpuclnt Iphlpapi; do
+for library in user32 gdi32 fwpuclnt Iphlpapi; do
     gcc -shared -fPIC -O2 -o "$root/stubs/win32/bin/lib$library.dll.so" "$root/stubs/win32/win32.c"
 done
 export LD_LIBRARY_PATH="$root/stubs/win32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"

@@ -1,11 +1,13 @@
 /*
  * Stand-in for the Windows system libraries that SolmeRex calls through P/Invoke and that don't
- * exist outside Windows. Built as libuser32.dll.so, libfwpuclnt.dll.so and libIphlpapi.dll.so,
- * Mono runs the project's own, unchanged [DllImport] declarations against it.
+ * exist outside Windows. Built as libuser32.dll.so, libgdi32.dll.so, libfwpuclnt.dll.so and
+ * libIphlpapi.dll.so, Mono runs the project's own, unchanged [DllImport] declarations against it
+ * (SolmeRex.exe.config maps gdi32.dll to libgdi32.dll.so, in place of Mono's libgdiplus).
  *
  * user32: RegisterWindowMessageW gives each message name its own number in the range Windows
  * uses for registered messages (0xC000 to 0xFFFF), the same number for the same name.
  * PostMessageW has no other process's windows to reach here; it accepts the message.
+ * GetDC gives one handle, for the screen; ReleaseDC accepts it back.
  */
 #include <net/if.h>
 #include <stdint.h>
@@ -44,6 +46,60 @@ int PostMessageW(void *hwnd, unsigned msg, uintptr_t wparam, intptr_t lparam)
 {
     (void)hwnd; (void)msg; (void)wparam; (void)lparam;
     return 1;
+}
+
+void *GetDC(void *hwnd)
+{
+    (void)hwnd;
+    return (void *)1;
+}
+
+int ReleaseDC(void *hwnd, void *hdc)
+{
+    (void)hwnd; (void)hdc;
+    return 1;
+}
+
+static void emit(const char *library, const char *line)
+{
+    FILE *out = getenv("FWP_STANDIN_LOG") ? fopen(getenv("FWP_STANDIN_LOG"), "a") : stderr;
+
+    if (out == NULL) return;
+    fprintf(out, "%s: %s\n", library, line);
+    if (out != stderr) fclose(out);
+}
+
+/*
+ * gdi32: SetROP2 keeps the drawing mode and MoveToEx the position; LineTo writes the line, from
+ * the position to its point, with the mode, as one line to stderr or to the file that
+ * FWP_STANDIN_LOG names, and moves the position to its point.
+ */
+static int draw_mode = 13, position_x, position_y;
+
+int SetROP2(void *hdc, int mode)
+{
+    int before = draw_mode;
+    (void)hdc;
+    draw_mode = mode;
+    return before;
+}
+
+int MoveToEx(void *hdc, int x, int y, void *point)
+{
+    (void)hdc; (void)point;
+    position_x = x;
+    position_y = y;
+    return 1;
+}
+
+int LineTo(void *hdc, int x, int y)
+{
+    char line[80];
+
+    (void)hdc;
+    snprintf(line, sizeof line, "line from=%d,%d to=%d,%d mode=%d", position_x, position_y, x, y, draw_mode);
+    emit("gdi32", line);
+    return MoveToEx(hdc, x, y, NULL);
 }
 
 /*
@@ -112,22 +168,13 @@ typedef struct {
 static uint64_t next_filter_id = 1;
 static const GUID no_key;
 
-static void emit(const char *line)
-{
-    FILE *out = getenv("FWP_STANDIN_LOG") ? fopen(getenv("FWP_STANDIN_LOG"), "a") : stderr;
-
-    if (out == NULL) return;
-    fprintf(out, "fwpuclnt: %s\n", line);
-    if (out != stderr) fclose(out);
-}
-
 static void write_line(Engine *engine, const char *verb, const char *line)
 {
     char text[sizeof engine->pending[0]];
 
     snprintf(text, sizeof text, "%s filter %s", verb, line);
     if (!engine->in_transaction)
-        emit(text);
+        emit("fwpuclnt", text);
     else if (engine->pending_count < MAX_FILTERS * 2)
         strcpy(engine->pending[engine->pending_count++], text);
 }
@@ -185,7 +232,7 @@ unsigned FwpmTransactionCommit0(Engine *engine)
 
     if (!engine->in_transaction) return FWP_E_NO_TXN_IN_PROGRESS;
     engine->in_transaction = 0;
-    for (i = 0; i < engine->pending_count; i++) emit(engine->pending[i]);
+    for (i = 0; i < engine->pending_count; i++) emit("fwpuclnt", engine->pending[i]);
     return 0;
 }
 
