@@ -96,7 +96,6 @@ int LineTo(void *hdc, int x, int y)
 {
     char line[80];
 
-    (void)hdc;
     snprintf(line, sizeof line, "line from=%d,%d to=%d,%d mode=%d", position_x, position_y, x, y, draw_mode);
     emit("gdi32", line);
     return MoveToEx(hdc, x, y, NULL);

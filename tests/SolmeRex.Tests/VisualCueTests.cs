@@ -33,7 +33,6 @@ namespace SolmeRex.Tests
                     Assert.Equal(1, cue.Index);
                     cue.Clear();
                     Assert.Equal(VisualCue.NoVisualCue, cue.Index);
-                    cue.Clear();
 
                     var lines = File.ReadAllLines(log);
                     Assert.Equal(4, lines.Length);
