@@ -92,6 +92,14 @@ namespace SolmeRex.Tests
             {
                 Settings.Instance.Servers = servers;
             }
+
+            var key = Settings.Instance.Key;
+            Settings.Instance.Key = "unknown";
+            var refused = new ChangeOpenProtocol(account);
+            refused.Process();
+            Settings.Instance.Key = key;
+
+            Assert.Equal(ChangeError.Unknown, refused.Error);
         }
 
         [Fact]
@@ -113,9 +121,18 @@ namespace SolmeRex.Tests
             Assert.Equal("word", account.ScrambleWord);
             Assert.Empty(failed);
 
-            new ChangeOpenSettings(open).Process();
+            var action = new ChangeOpenSettings(open);
+            action.Process();
 
             Assert.Equal(ChangeError.AccountDidntUpdate, Assert.Single(failed).payload);
+            Assert.Equal(ChangeError.AccountDidntUpdate, action.Error);
+
+            open.id = 0;
+            action = new ChangeOpenSettings(open);
+            action.Process();
+
+            Assert.Equal(ChangeError.Unknown, failed.Last().payload);
+            Assert.Equal(ChangeError.Unknown, action.Error);
         }
 
         [Fact]

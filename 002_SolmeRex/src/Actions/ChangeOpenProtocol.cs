@@ -87,6 +87,10 @@ namespace SolmeRex.Actions {
 						NotificationCenter.Instance.FireNotification(this, "pelrerex.switch.protocol.success", _account);
 					}
 				}
+				else {
+					NotificationCenter.Instance.FireNotification(this, "pelrerex.switch.protocol.failed", ChangeError.Unknown);
+					Error = ChangeError.Unknown;
+				}
 			}
 			else {
 				NotificationCenter.Instance.FireNotification(this, "pelrerex.switch.protocol.failed", ChangeError.Unknown);

@@ -64,10 +64,12 @@ namespace SolmeRex.Actions {
 					}
 					catch {
 						NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.failed", ChangeError.AccountDisappeared);
+						Error = ChangeError.AccountDisappeared;
 						return;
 					}
 					if (accOpen == null) {
 						NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.failed", ChangeError.AccountDisappeared);
+						Error = ChangeError.AccountDisappeared;
 						return;
 					}
 
@@ -75,6 +77,7 @@ namespace SolmeRex.Actions {
 					// fields are copied.
 					if (accInfo.Hash == Account.Instance.Hash) {
 						NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.failed", ChangeError.AccountDidntUpdate);
+						Error = ChangeError.AccountDidntUpdate;
 					}
 					else {
 						OpenAccount newAcc = accOpen.Generate(true);
@@ -108,9 +111,14 @@ namespace SolmeRex.Actions {
 						NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.success", currentAcc);
 					}
 				}
+				else {
+					NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.failed", ChangeError.Unknown);
+					Error = ChangeError.Unknown;
+				}
 			}
 			else {
 				NotificationCenter.Instance.FireNotification(this, "pelrerex.change.settings.failed", ChangeError.Unknown);
+				Error = ChangeError.Unknown;
 			}
 		}
 	}
