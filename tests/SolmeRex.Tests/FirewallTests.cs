@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using SolmeRex.FFP;
 using SolmeRex.FFP.Exceptions;
 using SolmeRex.FFP.Filters.IPv4;
+using SolmeRex.FFP.Filters.IPv6;
 using Xunit;
 
 namespace SolmeRex.Tests
@@ -119,6 +121,27 @@ namespace SolmeRex.Tests
             for (var i = 0; i < 32; i++) filter.AddPortCondition(53);
 
             Assert.Throws<Exception>(() => filter.AddPortCondition(53));
+        }
+
+        [Fact]
+        public void AConditionValueOutlivesACollection()
+        {
+            var filter = new FFPFilter("Test", FFPFilter.FilterAction.Deny, 2);
+            filter.AddPortRangeCondition(1000, 2000);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            var condition = (FWPM_FILTER_CONDITION0)Marshal.PtrToStructure(filter.GetNativeFilter().filterCondition, typeof(FWPM_FILTER_CONDITION0));
+            var range = (FWP_RANGE0)Marshal.PtrToStructure(condition.conditionValue.Union.rangeValue, typeof(FWP_RANGE0));
+            Assert.Equal(1000, range.valueLow.Union.uint16);
+            Assert.Equal(2000, range.valueHigh.Union.uint16);
+        }
+
+        [Fact]
+        public void DhcpV6FiltersMatchTheDhcpV6Ports()
+        {
+            Assert.Equal(new ushort[] { 547, 546 }, new IPv6DhcpAllowFilter().PortConditions);
+            Assert.Equal(new ushort[] { 547, 546 }, new IPv6DhcpDenyFilter().PortConditions);
         }
 
         [Fact]

@@ -99,6 +99,8 @@ namespace SolmeRex.FFP
 		}
 		public bool isIPv4;
 		public List<ulong> internalFilterIdList;
+		// The conditions whose memory filterCondition points into live as long as the filter.
+		private List<FFPCondition> conditions = new List<FFPCondition>();
 		#endregion
 		public FFPFilter(string filterName, FilterAction action, byte weight) {
 			Filter = new FFPFilter.NativeFilter();
@@ -122,6 +124,7 @@ namespace SolmeRex.FFP
 			}
 			IntPtr FilterCondition = new IntPtr(((IntPtr)Filter.m_filter.filterCondition).ToInt64() + (int)((Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * Filter.m_filter.numFilterConditions)));
 			Marshal.StructureToPtr(condition.Condition.cFilterCondition, FilterCondition, true);
+			conditions.Add(condition);
 			Filter.m_filter.numFilterConditions += 1;
 		}
 		public void AddApplicationCondition(string applicationPath) {

@@ -88,11 +88,15 @@ namespace SolmeRex.FFP
 			_nativeManager.m_provider.providerKey = _nativeManager.m_gProviderKey;
 			_nativeManager.m_sublayer.subLayerKey = _nativeManager.m_gSublayerKey;
 			result = WFPNativeMethods.FwpmProviderAdd0(_nativeManager.m_hEngineHandle, ref _nativeManager.m_provider, IntPtr.Zero);
-			if (result != 0 && result != FWP_E_ALREADY_EXISTS)
+			if (result != 0 && result != FWP_E_ALREADY_EXISTS) {
+				WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
 				throw new Exception(string.Format("Unable to add provider. {0}", result));
+			}
 			result = WFPNativeMethods.FwpmSubLayerAdd0(_nativeManager.m_hEngineHandle, ref _nativeManager.m_sublayer, IntPtr.Zero);
-			if (result != 0 && result != FWP_E_ALREADY_EXISTS)
+			if (result != 0 && result != FWP_E_ALREADY_EXISTS) {
+				WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
 				throw new Exception(string.Format("Unable to add sublayer. {0}", result));
+			}
 			result = WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
 			return result == 0;
 		}
@@ -105,11 +109,15 @@ namespace SolmeRex.FFP
 			ClearFilters();
 			uint result = WFPNativeMethods.FwpmTransactionBegin0(_nativeManager.m_hEngineHandle, 0);
 			result = WFPNativeMethods.FwpmSubLayerDeleteByKey0(_nativeManager.m_hEngineHandle, ref _nativeManager.m_gSublayerKey);
-			if (result != 0)
+			if (result != 0) {
+				WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
 				throw new Exception(string.Format("Unable to remove sublayer. {0}", result));
+			}
 			result = WFPNativeMethods.FwpmProviderDeleteByKey0(_nativeManager.m_hEngineHandle, ref _nativeManager.m_gProviderKey);
-			if (result != 0)
+			if (result != 0) {
+				WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
 				throw new Exception(string.Format("Unable to remove provider. {0}", result));
+			}
 			result = WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
 			return result == 0;
 		}
@@ -130,25 +138,37 @@ namespace SolmeRex.FFP
 				_transactionMres.Set();
 				throw new Exception(string.Format("Unable to add filter. Error code: {0}", result));
 			}
-			foreach (FFPFilter filter in filterList) {
-				GUID pInboundGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_AUTH_CONNECT_V4 : WFPGuids.FWPM_LAYER_ALE_AUTH_CONNECT_V6);
-				GUID pForwardGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_FLOW_ESTABLISHED_V4 : WFPGuids.FWPM_LAYER_ALE_FLOW_ESTABLISHED_V6);
-				GUID pOutboundGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_AUTH_RECV_ACCEPT_V4 : WFPGuids.FWPM_LAYER_ALE_AUTH_RECV_ACCEPT_V6);
+			// What this batch adds to the managed list and the id lists is taken back when the
+			// engine rolls it back.
+			int managedCount = managedFilters.Count;
+			List<int> idCounts = filterList.ConvertAll(x => x.internalFilterIdList.Count);
+			try {
+				foreach (FFPFilter filter in filterList) {
+					GUID pInboundGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_AUTH_CONNECT_V4 : WFPGuids.FWPM_LAYER_ALE_AUTH_CONNECT_V6);
+					GUID pForwardGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_FLOW_ESTABLISHED_V4 : WFPGuids.FWPM_LAYER_ALE_FLOW_ESTABLISHED_V6);
+					GUID pOutboundGUID = WFPGuids.ToGUID(filter.isIPv4 ? WFPGuids.FWPM_LAYER_ALE_AUTH_RECV_ACCEPT_V4 : WFPGuids.FWPM_LAYER_ALE_AUTH_RECV_ACCEPT_V6);
 
-				filter.Filter.m_filter.layerKey = pInboundGUID;
-				AddFilterInternal(filter, false);
-				filter.UpdateGUID();
-				filter.Filter.m_filter.layerKey = pForwardGUID;
-				AddFilterInternal(filter, false);
-				filter.UpdateGUID();
-				filter.Filter.m_filter.layerKey = pOutboundGUID;
-				AddFilterInternal(filter, false);
+					filter.Filter.m_filter.layerKey = pInboundGUID;
+					AddFilterInternal(filter, false);
+					filter.UpdateGUID();
+					filter.Filter.m_filter.layerKey = pForwardGUID;
+					AddFilterInternal(filter, false);
+					filter.UpdateGUID();
+					filter.Filter.m_filter.layerKey = pOutboundGUID;
+					AddFilterInternal(filter, false);
+				}
+				result = WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
+				if (result != 0) {
+					WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
+					_transactionMres.Set();
+					throw new Exception(string.Format("Unable to add filter. Error code: {0}", result));
+				}
 			}
-			result = WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
-			if (result != 0) {
-				WFPNativeMethods.FwpmTransactionAbort0(_nativeManager.m_hEngineHandle);
-				_transactionMres.Set();
-				throw new Exception(string.Format("Unable to add filter. Error code: {0}", result));
+			catch {
+				managedFilters.RemoveRange(managedCount, managedFilters.Count - managedCount);
+				for (int i = 0; i < filterList.Count; i++)
+					filterList[i].internalFilterIdList.RemoveRange(idCounts[i], filterList[i].internalFilterIdList.Count - idCounts[i]);
+				throw;
 			}
 			_transactionMres.Set();
 		}
@@ -204,10 +224,11 @@ namespace SolmeRex.FFP
 				_transactionMres.Reset();
 				result = WFPNativeMethods.FwpmTransactionBegin0(_nativeManager.m_hEngineHandle, 0);
 			}
+			// Any failed delete or commit leaves result nonzero, so the filter stays managed.
 			for (int i = 0; i < filter.internalFilterIdList.Count; i++)
-				result = WFPNativeMethods.FwpmFilterDeleteById0(_nativeManager.m_hEngineHandle, filter.internalFilterIdList[i]);
+				result |= WFPNativeMethods.FwpmFilterDeleteById0(_nativeManager.m_hEngineHandle, filter.internalFilterIdList[i]);
 			if (manageTransaction) {
-				result = WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
+				result |= WFPNativeMethods.FwpmTransactionCommit0(_nativeManager.m_hEngineHandle);
 				_transactionMres.Set();
 			}
 			if (result == 0) {

@@ -32,7 +32,8 @@ namespace SolmeRex.FFP
             _ffpManager = new FFPManager(sessionName, providerName, sublayerName);
             // The engine is installed as soon as the object is built, so filters can be added
             // straight away.
-            _ffpManager.InstallEngine((ushort)FFP_ENGINE_SUBLAYER_WEIGHT);
+            if (!_ffpManager.InstallEngine((ushort)FFP_ENGINE_SUBLAYER_WEIGHT))
+                throw new Exception("Unable to install the firewall engine.");
         }
 
         
@@ -46,6 +47,9 @@ namespace SolmeRex.FFP
                 // or remove can run between the two steps.
                 _ffpManager?.ClearFilters();
                 _ffpManager?.RemoveEngine();
+                // The engine handle is closed here, and a second Dispose finds nothing to do.
+                _ffpManager?.Dispose();
+                _ffpManager = null;
             }
             
         }

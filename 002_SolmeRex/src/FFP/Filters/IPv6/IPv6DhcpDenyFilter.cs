@@ -2,8 +2,8 @@ namespace SolmeRex.FFP.Filters.IPv6
 {
     public class IPv6DhcpDenyFilter: NetworkFilter
     {
-        private const int DHCP_SERVER_PORT = 67;
-        private const int DHCP_CLIENT_PORT = 68;
+        private const int DHCP_SERVER_PORT = 547;
+        private const int DHCP_CLIENT_PORT = 546;
 
 
         public IPv6DhcpDenyFilter()
