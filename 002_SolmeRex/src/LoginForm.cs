@@ -65,6 +65,7 @@ namespace SolmeRex
                     RunElevated("JalmeTec.exe --update " + (_settings.Beta ? "--beta" : ""), false);
                     AttemptLogin.CancelAsync();
                     Application.Exit();
+                    return;
                 }
             }
 

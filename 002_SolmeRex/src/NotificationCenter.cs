@@ -32,21 +32,27 @@ namespace SolmeRex
         {
             var subscriber = new NotificationSubscriber(subscribingClass, method);
 
-            if (_subscribers.ContainsKey(notificationName))
+            lock (_subscribers)
             {
-                _subscribers[notificationName].Add(subscriber);
-            }
-            else
-            {
-                _subscribers.Add(notificationName, new List<NotificationSubscriber>() { subscriber });
+                if (_subscribers.ContainsKey(notificationName))
+                {
+                    _subscribers[notificationName].Add(subscriber);
+                }
+                else
+                {
+                    _subscribers.Add(notificationName, new List<NotificationSubscriber>() { subscriber });
+                }
             }
         }
 
         public void UnsubscribeFromNotification(object subscribingClass, string notificationName)
         {
-            if (_subscribers.ContainsKey(notificationName))
+            lock (_subscribers)
             {
-                _subscribers[notificationName].RemoveAll(x => x.HostObject == subscribingClass);
+                if (_subscribers.ContainsKey(notificationName))
+                {
+                    _subscribers[notificationName].RemoveAll(x => x.HostObject == subscribingClass);
+                }
             }
         }
 
@@ -74,24 +80,28 @@ namespace SolmeRex
             {
                 var notification = new Notification(notificationName, sender, payload);
 
-                // Remove children that have been GC'd
-                var deadChildren = _subscribers[notificationName].Where(x => !x.Exists).ToList();
-
-                foreach (var child in deadChildren)
+                List<NotificationSubscriber> subscribersOnMainThread, subscribersOnThreadPool;
+                lock (_subscribers)
                 {
-                    // Lock required as it will remove children while iterating through at times;
-                    // especially if an event is being added while an event is being fired or vice-versa.
-                    lock (_subscribers)
+                    // Remove children that have been GC'd
+                    var deadChildren = _subscribers[notificationName].Where(x => !x.Exists).ToList();
+
+                    foreach (var child in deadChildren)
                     {
-                        _subscribers[notificationName].Remove(child);
+                        // Lock required as it will remove children while iterating through at times;
+                        // especially if an event is being added while an event is being fired or vice-versa.
+                        lock (_subscribers)
+                        {
+                            _subscribers[notificationName].Remove(child);
+                        }
                     }
+
+                    // Select those that must be invoked from the GUI thread.
+                    subscribersOnMainThread = _subscribers[notificationName].Where(x => x.RequiresCertainThread).ToList();
+
+                    // And select those that don't
+                    subscribersOnThreadPool = _subscribers[notificationName].Except(subscribersOnMainThread).ToList();
                 }
-
-                // Select those that must be invoked from the GUI thread.
-                var subscribersOnMainThread = _subscribers[notificationName].Where(x => x.RequiresCertainThread).ToList();
-
-                // And select those that don't
-                var subscribersOnThreadPool = _subscribers[notificationName].Except(subscribersOnMainThread).ToList();
 
                 var mainThreadInvoker = new Thread(InvokeThread);
                 var otherThreadInvoker = new Thread(InvokeThread);

@@ -22,7 +22,7 @@ namespace SolmeRex
         }
 
         byte _controlCode;
-        byte[] _payload;
+        byte[] _payload = new byte[0];
 
         public RPCPacket(byte[] rawData)
         {

@@ -160,6 +160,7 @@ namespace SolmeRex.Tests
             var bytes = new RPCPacket(RPCPacket.PacketType.Pulse).Serialize();
             Assert.Equal(new byte[] { 0 }, bytes);
             Assert.Equal("", new RPCPacket(bytes).GetPayload());
+            Assert.Equal(bytes, new RPCPacket(bytes).Serialize());
         }
 
         [Fact]
