@@ -38,6 +38,22 @@ namespace SolmeRex.Tests
         }
 
         [Fact]
+        public void AReportThatFailsToSendIsKeptForTheNextUpload()
+        {
+            var report = new KatastrofaReport("tests");
+            report.AddToReport(new KatastrofaObject("unsent"));
+            Assert.True(report.CommitToDisk());
+
+            Assert.True(report.UploadToEndpoint("localhost:1"));
+
+            var kept = new string[0];
+            for (var i = 0; i < 100 && kept.Length == 0; i++, Thread.Sleep(100))
+                try { kept = File.ReadAllLines(ReportFile); } catch (IOException) { }
+            Assert.Single(kept);
+            File.Delete(ReportFile);
+        }
+
+        [Fact]
         public void NothingIsSentWithoutAReportFile()
         {
             File.Delete(ReportFile);

@@ -19,6 +19,7 @@ namespace CrashReporter
         private readonly List<object> _errors = new List<object>();
         private readonly string _reportFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\.pelrerex\\CrashReport.dat";
         private readonly Dictionary<string, string> _sessionInfo = new Dictionary<string, string>();
+        private static readonly object _fileLock = new object();
 
         public KatastrofaReport(string ApplicationVersion)
         {
@@ -52,8 +53,13 @@ namespace CrashReporter
                 using(var FileStream = File.Open(_reportFile, FileMode.Open)) {
                     using(var reader = new StreamReader(FileStream)) {
                         string line;
-                        while((line = reader.ReadLine()) != null)
-                            ReportList.Add(_XORdecrypt(line));
+                        while((line = reader.ReadLine()) != null) {
+                            // A corrupt line is skipped; the others are still sent.
+                            try {
+                                ReportList.Add(_XORdecrypt(line));
+                            } catch(FormatException) {
+                            }
+                        }
                     }
                 }
                 return ReportList;
@@ -105,30 +111,40 @@ namespace CrashReporter
             var ReportList = LoadFromDisk();
             if(ReportList == null)
                 return false;
-            try {
-                foreach(var report in ReportList) {
-                    var threadReport = report;
-                    var endThread = new Thread(() => _SendReport(threadReport, endpoint));
-                    endThread.Start();
+            // Held until the file is deleted, so a report that fails to send is written back after.
+            lock(_fileLock) {
+                try {
+                    foreach(var report in ReportList) {
+                        var threadReport = report;
+                        var endThread = new Thread(() => _SendReport(threadReport, endpoint));
+                        endThread.Start();
+                    }
+                    if(File.Exists(_reportFile)) {
+                        File.Delete(_reportFile);
+                    }
+                    return true;
+                } catch(Exception) {
+                    return false;
                 }
-                if(File.Exists(_reportFile)) {
-                    File.Delete(_reportFile);
-                }
-                return true;
-            } catch(Exception) {
-                return false;
             }
         }
 
         private void _SendReport(string report, string endpoint)
         {
             try {
-                var client = new WebClient();
-                var parameters = new System.Collections.Specialized.NameValueCollection();
-                parameters.Add("data", report);
-                client.UploadValues("https://" + endpoint + "/crash_reporter/accept/" + _apiToken + "/", "POST", parameters);
-                client.Dispose();
+                using(var client = new WebClient()) {
+                    var parameters = new System.Collections.Specialized.NameValueCollection();
+                    parameters.Add("data", report);
+                    client.UploadValues("https://" + endpoint + "/crash_reporter/accept/" + _apiToken + "/", "POST", parameters);
+                }
             } catch(Exception) {
+                // The report is kept for the next upload.
+                lock(_fileLock) {
+                    try {
+                        File.AppendAllText(_reportFile, _XORencrypt(report) + Environment.NewLine);
+                    } catch(Exception) {
+                    }
+                }
             }
         }
 
