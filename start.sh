@@ -3,4 +3,4 @@
 # SolmeRex.exe on $DISPLAY, passing on its arguments.
 source "$(dirname "$0")/build.sh"
 setup_home "${ACCOUNT_SERVICE_PORT:-5443}"
-exec mono "$root/002_SolmeRex/bin/Debug/net48/SolmeRex.exe" "$@"
+exec mono "$root/SolmeRex/bin/Debug/net48/SolmeRex.exe" "$@"
