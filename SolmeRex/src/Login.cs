@@ -118,7 +118,7 @@ namespace SolmeRex
 
                 Account.Instance.UpdateInstance(account);
 
-                _settings.SavedApiVerison = StrongConstants.CURRENT_API_VERSION;
+                _settings.SavedApiVersion = StrongConstants.CURRENT_API_VERSION;
 
                 Success = true;
             }

@@ -64,7 +64,7 @@ namespace SolmeRex
                         Settings.Instance.account != null
                         && !string.IsNullOrEmpty(Settings.Instance.account.key)
                         && Settings.Instance.account.email != null
-                        && Settings.Instance.SavedApiVerison == StrongConstants.CURRENT_API_VERSION
+                        && Settings.Instance.SavedApiVersion == StrongConstants.CURRENT_API_VERSION
                  )
                 {
                     var acc = Settings.Instance.account;

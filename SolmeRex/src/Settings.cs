@@ -94,7 +94,7 @@ namespace SolmeRex
         public Dictionary<int, VPNProtocol> preferredProtocols;
 
         [JsonProperty("saved_api_version")]
-        public int SavedApiVerison;
+        public int SavedApiVersion;
 
         [JsonProperty("seconds_connected")]
         public double SecondsConnected;
@@ -154,7 +154,7 @@ namespace SolmeRex
             Killswitch = false;
             Ipv6LeakProtection = true;
             DnsLeakProtection = true;
-            SavedApiVerison = 0;
+            SavedApiVersion = 0;
 
 
             DnsServers = new Dictionary<string, Tuple<string, string>>
@@ -220,7 +220,7 @@ namespace SolmeRex
                     {
                         Console.WriteLine(exc.ToString());
                         instance = new Settings();
-                        instance.ResetSetings();
+                        instance.ResetSettings();
                     }
                 }
 
@@ -228,7 +228,7 @@ namespace SolmeRex
             }
         }
 
-        public void ResetSetings()
+        public void ResetSettings()
         {
             if (!Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".pelrerex")))
             {
@@ -269,7 +269,7 @@ namespace SolmeRex
             SwitchWarning = true;
             Privacy = false;
             Killswitch = false;
-            SavedApiVerison = 0;
+            SavedApiVersion = 0;
 
             SaveSettings();
         }

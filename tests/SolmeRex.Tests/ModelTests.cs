@@ -117,7 +117,7 @@ namespace SolmeRex.Tests
         public void ResetAndSaveSettings()
         {
             var settings = JsonConvert.DeserializeObject<Settings>("{}");
-            settings.ResetSetings();
+            settings.ResetSettings();
 
             Assert.Equal(new[] { "server1.example", "server2.example", "server3.example" }, settings.Servers.ConvertAll(x => x.address));
             Assert.Equal(15, settings.Ports.Count);

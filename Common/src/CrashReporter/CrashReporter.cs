@@ -73,8 +73,8 @@ namespace CrashReporter
             _report["errors"] = _errors;
             try {
                 using(var FileStream = File.Open(_reportFile, FileMode.Append)) {
-                    using(var reader = new StreamWriter(FileStream)) {
-                        reader.WriteLine(_XORencrypt(JsonConvert.SerializeObject(_report)));
+                    using(var writer = new StreamWriter(FileStream)) {
+                        writer.WriteLine(_XORencrypt(JsonConvert.SerializeObject(_report)));
                     }
                 }
                 _errors.Clear();

@@ -145,20 +145,20 @@ namespace SolmeRex.FFP
 			this.AddCondition(new FFPPortCondition(minPort, maxPort));
 		}
 		public void AddRasDeviceConditions(FilterMatchType matchType) {
-			IntPtr MIB_IF_TABLE2 = new IntPtr();
-			uint result = NetNativeMethods.GetIfTable2(ref MIB_IF_TABLE2);
+			IntPtr tablePointer = new IntPtr();
+			uint result = NetNativeMethods.GetIfTable2(ref tablePointer);
 			if (result == 0) {
 				try {
-					MIB_IF_TABLE2 table = (MIB_IF_TABLE2)Marshal.PtrToStructure(MIB_IF_TABLE2, typeof(MIB_IF_TABLE2));
+					MIB_IF_TABLE2 table = (MIB_IF_TABLE2)Marshal.PtrToStructure(tablePointer, typeof(MIB_IF_TABLE2));
 					int increment = Marshal.SizeOf(typeof(MIB_IF_TABLE2));
-					int increment2 = Marshal.SizeOf(typeof(MIB_IF_ROW2));
-					increment = increment - increment2;
+					int rowSize = Marshal.SizeOf(typeof(MIB_IF_ROW2));
+					increment = increment - rowSize;
 					List<MIB_IF_ROW2> Rows = new List<MIB_IF_ROW2>();
-					IntPtr Row = new IntPtr(MIB_IF_TABLE2.ToInt64() + increment);
+					IntPtr Row = new IntPtr(tablePointer.ToInt64() + increment);
 					long i =0 ;
 					while (i < table.NumEntries) {
 						Rows.Add((MIB_IF_ROW2)Marshal.PtrToStructure(Row, typeof(MIB_IF_ROW2)));
-						Row = new IntPtr(Row.ToInt64() + increment2);
+						Row = new IntPtr(Row.ToInt64() + rowSize);
 						i += 1;
 					}
 					foreach (MIB_IF_ROW2 rra in Rows) {
@@ -171,7 +171,7 @@ namespace SolmeRex.FFP
 					}
 				}
 				finally {
-					NetNativeMethods.FreeMibTable(MIB_IF_TABLE2);
+					NetNativeMethods.FreeMibTable(tablePointer);
 				}
 			}
 			else {
