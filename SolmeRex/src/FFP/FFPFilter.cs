@@ -104,7 +104,7 @@ namespace SolmeRex.FFP
 		#endregion
 		public FFPFilter(string filterName, FilterAction action, byte weight) {
 			Filter = new FFPFilter.NativeFilter();
-			Filter.m_filter.filterCondition = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * 32);
+			Filter.m_filter.filterCondition = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * WFPConstants.FFP_MAX_CONDITIONS);
 			Filter.m_filter.numFilterConditions = 0;
 			if (string.IsNullOrEmpty(filterName)) {
 				Guid newName = Guid.NewGuid();
@@ -119,7 +119,7 @@ namespace SolmeRex.FFP
 		}
 
 		public void AddCondition(FFPCondition condition) {
-			if (Filter.m_filter.numFilterConditions == 32) {
+			if (Filter.m_filter.numFilterConditions == WFPConstants.FFP_MAX_CONDITIONS) {
 				throw new Exception("Condition maximum per filter has been reached.");
 			}
 			IntPtr FilterCondition = new IntPtr(((IntPtr)Filter.m_filter.filterCondition).ToInt64() + (int)((Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * Filter.m_filter.numFilterConditions)));
@@ -163,7 +163,7 @@ namespace SolmeRex.FFP
 					}
 					foreach (MIB_IF_ROW2 rra in Rows) {
 						MIB_IF_ROW2 ra = rra;
-						if (ra.Type == 23) {
+						if (ra.Type == NetConstants.IF_TYPE_PPP) {
 							FFPLuidInterfaceCondition ffpcondition = new FFPLuidInterfaceCondition(ra.InterfaceLuid.Value);
 							ffpcondition.Condition.setMatchType(matchType);
 							this.AddCondition(ffpcondition);

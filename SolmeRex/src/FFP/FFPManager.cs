@@ -102,7 +102,7 @@ namespace SolmeRex.FFP
 		}
 
 		public bool InstallEngine() {
-			return InstallEngine(0x0800);
+			return InstallEngine(WFPConstants.SUBLAYER_DEFAULT_WEIGHT);
 		}
 
 		public bool RemoveEngine() {
