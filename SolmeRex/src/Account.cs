@@ -56,8 +56,8 @@ namespace SolmeRex
         public void Generate()
         {
             _accountList.Clear();
-            _accountList.AddRange(open.Select(x => (IAccount)x.Generate(false)));
-            _accountList.AddRange(pptp.Select(x => (IAccount)x.Generate(false)));
+            _accountList.AddRange(open.Select(x => x.Generate(false)));
+            _accountList.AddRange(pptp.Select(x => x.Generate(false)));
             AccountListHash = Hash;
         }
 

@@ -39,9 +39,7 @@ namespace SolmeRex
                     try
                     {
 
-                        var a = (Account)res.Payload;
-
-                        ProcessLoginAccountObject(a);
+                        ProcessLoginAccountObject((Account)res.Payload);
                     }
                     catch
                     {
@@ -81,9 +79,7 @@ namespace SolmeRex
                     try
                     {
 
-                        var a = (Account)res.Payload;
-
-                        ProcessLoginAccountObject(a);
+                        ProcessLoginAccountObject((Account)res.Payload);
                     }
                     catch
                     {

@@ -67,8 +67,7 @@ namespace SolmeRex
                         && Settings.Instance.SavedApiVersion == StrongConstants.CURRENT_API_VERSION
                  )
                 {
-                    var acc = Settings.Instance.account;
-                    Account.Instance.SetInstance(acc);
+                    Account.Instance.SetInstance(Settings.Instance.account);
                     Account.Instance.Generate();
 
                     Account.Instance.Offline = true;

@@ -169,7 +169,7 @@ namespace SolmeRex
         {
             try
             {
-                var ds = Directory.GetAccessControl(folderPath);
+                Directory.GetAccessControl(folderPath);
 
                 return true;
             }

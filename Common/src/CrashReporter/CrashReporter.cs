@@ -29,10 +29,9 @@ namespace CrashReporter
                 _operatingSystemName = "Unknown Operating System";
             }
             _applicationVersion = ApplicationVersion;
-            var now = DateTime.Now;
             AddSessionInfo("version", _applicationVersion);
             AddSessionInfo("os", _operatingSystemName);
-            AddSessionInfo("datetime", now.ToString("M/d/yyyy hh:mm:ss tt"));
+            AddSessionInfo("datetime", DateTime.Now.ToString("M/d/yyyy hh:mm:ss tt"));
             _report["session"] = _sessionInfo;
         }
 
@@ -91,8 +90,7 @@ namespace CrashReporter
             for(var i = 0; i < textArray.Length; i++) {
                 outputArray[i] = (byte)(textArray[i] ^ _xorKey[i % _xorKey.Length]);
             }
-            string output = Convert.ToBase64String(outputArray);
-            return output;
+            return Convert.ToBase64String(outputArray);
         }
 
         static string _XORdecrypt(string text)
@@ -102,8 +100,7 @@ namespace CrashReporter
             for(var i = 0; i < textArray.Length; i++) {
                 outputArray[i] = (byte)(textArray[i] ^ _xorKey[i % _xorKey.Length]);
             }
-            string output = Encoding.UTF8.GetString(outputArray);
-            return output;
+            return Encoding.UTF8.GetString(outputArray);
         }
 
         public bool UploadToEndpoint(string endpoint)
@@ -115,8 +112,7 @@ namespace CrashReporter
             lock(_fileLock) {
                 try {
                     foreach(var report in ReportList) {
-                        var threadReport = report;
-                        var endThread = new Thread(() => _SendReport(threadReport, endpoint));
+                        var endThread = new Thread(() => _SendReport(report, endpoint));
                         endThread.Start();
                     }
                     if(File.Exists(_reportFile)) {

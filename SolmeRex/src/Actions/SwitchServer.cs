@@ -98,7 +98,7 @@ namespace SolmeRex.Actions {
 				// Here the notification carries the requested prefix or city, not the error value.
 				Error = ChangeError.Unknown;
 				NotificationCenter.Instance.FireNotification(this,
-					"pelrerex.switch.failed", (!String.IsNullOrEmpty(TargetPrefix) ? (object)TargetPrefix : (object)TargetCity)
+					"pelrerex.switch.failed", (!String.IsNullOrEmpty(TargetPrefix) ? (object)TargetPrefix : TargetCity)
 				);
 			}
 		}

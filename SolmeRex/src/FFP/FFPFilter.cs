@@ -122,7 +122,7 @@ namespace SolmeRex.FFP
 			if (Filter.m_filter.numFilterConditions == WFPConstants.FFP_MAX_CONDITIONS) {
 				throw new Exception("Condition maximum per filter has been reached.");
 			}
-			IntPtr FilterCondition = new IntPtr(((IntPtr)Filter.m_filter.filterCondition).ToInt64() + (int)((Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * Filter.m_filter.numFilterConditions)));
+			IntPtr FilterCondition = new IntPtr(Filter.m_filter.filterCondition.ToInt64() + Marshal.SizeOf(typeof(FWPM_FILTER_CONDITION0)) * Filter.m_filter.numFilterConditions);
 			Marshal.StructureToPtr(condition.Condition.cFilterCondition, FilterCondition, true);
 			conditions.Add(condition);
 			Filter.m_filter.numFilterConditions += 1;
@@ -161,8 +161,7 @@ namespace SolmeRex.FFP
 						Row = new IntPtr(Row.ToInt64() + rowSize);
 						i += 1;
 					}
-					foreach (MIB_IF_ROW2 rra in Rows) {
-						MIB_IF_ROW2 ra = rra;
+					foreach (MIB_IF_ROW2 ra in Rows) {
 						if (ra.Type == NetConstants.IF_TYPE_PPP) {
 							FFPLuidInterfaceCondition ffpcondition = new FFPLuidInterfaceCondition(ra.InterfaceLuid.Value);
 							ffpcondition.Condition.setMatchType(matchType);

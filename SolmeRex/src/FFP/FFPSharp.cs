@@ -11,9 +11,6 @@ namespace SolmeRex.FFP
     /// </summary>
     public class FFPSharp : IDisposable
     {
-        /// <summary>
-        /// 0x800 is 2048, so the cast to ushort in the constructor keeps the value unchanged.
-        /// </summary>
         private const int FFP_ENGINE_SUBLAYER_WEIGHT = 0x00000800;
         /// <summary>
         /// In WFP a higher weight is evaluated first, so allow rules with the default weight (5)
@@ -32,7 +29,7 @@ namespace SolmeRex.FFP
             _ffpManager = new FFPManager(sessionName, providerName, sublayerName);
             // The engine is installed as soon as the object is built, so filters can be added
             // straight away.
-            if (!_ffpManager.InstallEngine((ushort)FFP_ENGINE_SUBLAYER_WEIGHT))
+            if (!_ffpManager.InstallEngine(FFP_ENGINE_SUBLAYER_WEIGHT))
                 throw new Exception("Unable to install the firewall engine.");
         }
 
@@ -85,12 +82,12 @@ namespace SolmeRex.FFP
             if (networkFilter.FilterPolicy == NetworkFilterPolicy.Allow)
             {
                 ffpFilter = new FFPFilter(networkFilter.FilterName,
-                FFPFilter.FilterAction.Allow, networkFilter.FilterWeight == 0 ? (byte)FFP_ALLOW_FILTER_WEIGHT : networkFilter.FilterWeight);
+                FFPFilter.FilterAction.Allow, networkFilter.FilterWeight == 0 ? FFP_ALLOW_FILTER_WEIGHT : networkFilter.FilterWeight);
             }
             else
             {
                 ffpFilter = new FFPFilter(networkFilter.FilterName,
-                                FFPFilter.FilterAction.Deny, networkFilter.FilterWeight == 0 ? (byte)FFP_DENY_FILTER_WEIGHT : networkFilter.FilterWeight);
+                                FFPFilter.FilterAction.Deny, networkFilter.FilterWeight == 0 ? FFP_DENY_FILTER_WEIGHT : networkFilter.FilterWeight);
             }
 
             ffpFilter.IPVersion = networkFilter.FilterIPAddressFamily == IPVersion.IPv4 ? FFPFilter.FilterIPVersion.IPv4 : FFPFilter.FilterIPVersion.IPv6;

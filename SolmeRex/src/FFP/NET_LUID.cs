@@ -22,20 +22,20 @@ namespace SolmeRex.FFP
 
             public UInt64 Reserved
             {
-                get { return (bitvector) & ((UInt64)0x0000000000FFFFFF); }
+                get { return bitvector & 0x0000000000FFFFFF; }
                 set { bitvector = (value & 0x0000000000FFFFFF) | (bitvector & ~(UInt64)0x0000000000FFFFFF); }
             }
 
             public UInt64 NetLuidIndex
             {
                 // Example: bitvector 0x0006000001000000 gives NetLuidIndex 1 and IfType 6.
-                get { return ((bitvector) & ((UInt64)0x0000FFFFFF000000)) / 0x1000000; }
+                get { return (bitvector & 0x0000FFFFFF000000) / 0x1000000; }
                 set { bitvector = ((value * 0x1000000) & 0x0000FFFFFF000000) | (bitvector & ~(UInt64)0x0000FFFFFF000000); }
             }
 
             public UInt64 IfType
             {
-                get { return ((bitvector) & ((UInt64)0xFFFF000000000000)) / 0x1000000000000; }
+                get { return (bitvector & 0xFFFF000000000000) / 0x1000000000000; }
                 set { bitvector = (value * 0x1000000000000) | (bitvector & ~(UInt64)0xFFFF000000000000); }
             }
         };
